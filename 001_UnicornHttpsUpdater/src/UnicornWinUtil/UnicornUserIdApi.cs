@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Security.AccessControl;
+using System.Security.Principal;
+
+namespace UnicornWinUtil
+{
+    /// <summary>
+    /// Holds a per-machine user ID read from a file; UserId stays null if Init fails, so callers
+    /// must check it.
+    /// </summary>
+    public static class UnicornUserIdApi
+    {
+        public static string UserId { get; private set; }
+        private static string _FilePath;
+        private static bool _IsAdminRestart;
+
+        public static void Init(string filePath, bool isAdminRestart)
+        {
+            _FilePath = filePath;
+            _IsAdminRestart = isAdminRestart;
+
+            if (!InitDirectory())
+            {
+                return;
+            }
+
+            // ReadAllText keeps the trailing newline written by WriteLine, so UserId ends in a
+            // line break; it can throw if the file is unreadable.
+            UserId = File.ReadAllText(_FilePath);
+            if (UserId == null)
+            {
+                UserId = string.Empty;
+            }
+        }
+
+        private static bool InitDirectory()
+        {
+            try
+            {
+                var dirPath = Path.GetDirectoryName(_FilePath);
+                if (!string.IsNullOrEmpty(dirPath))
+                {
+                    Directory.CreateDirectory(dirPath);
+                }
+            }
+            catch (UnauthorizedAccessException)
+            {
+                // Access denied creating the directory offers an elevated restart only when the
+                // caller allowed it; either way Init stops without a UserId.
+                if (_IsAdminRestart)
+                {
+                    UnicornWinProcessApi.RestartAsAdmin(null);
+                }
+                return false;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            return InitUserIdFile();
+        }
+
+        private static bool InitUserIdFile()
+        {
+            // An existing file is taken as already initialised and its contents are never
+            // validated.
+            if (File.Exists(_FilePath))
+            {
+                return true;
+            }
+            
+            // Initialize user ID file
+            try
+            {
+                // The handle from File.Create is held open while the ACL is changed and closed
+                // before the GUID is written.
+                using (File.Create(_FilePath))
+                {
+                    var accessControl = File.GetAccessControl(_FilePath);
+                    var id = WindowsIdentity.GetCurrent().User;
+                    // Grants the current user full control so later non-elevated runs can still
+                    // read the file.
+                    accessControl.AddAccessRule(new FileSystemAccessRule(id, FileSystemRights.FullControl, AccessControlType.Allow));
+                    File.SetAccessControl(_FilePath, accessControl);
+                }
+            }
+            catch (UnauthorizedAccessException)
+            {
+                if (_IsAdminRestart)
+                {
+                    UnicornWinProcessApi.RestartAsAdmin(null);
+                }
+                return false;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            try
+            {
+                // Runs only for a newly created file, so the ID is generated once per file.
+                using (var stream = new StreamWriter(_FilePath))
+                {
+                    stream.WriteLine(Guid.NewGuid().ToString());
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+
+namespace mshtml
+{
+    /// <summary>
+    /// COM event delegate for document click events; returning false cancels the default action.
+    /// </summary>
+    [TypeIdentifier("3050f1c5-98b5-11cf-bb82-00aa00bdce0b", "mshtml.HTMLDocumentEvents2_onclickEventHandler")]
+    public delegate bool HTMLDocumentEvents2_onclickEventHandler([In][MarshalAs(UnmanagedType.Interface)] IHTMLEventObj pEvtObj);
+}

@@ -1,0 +1,18 @@
+using System.ComponentModel;
+
+namespace UnicornHTTPS.ViewModels
+{
+    public class BaseViewModel : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Raised only when there are subscribers; the name must match the bound property.
+        /// </summary>
+        protected void OnPropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Management;
+
+namespace UnicornWinUtil
+{
+    public static class UnicornSettingsApi
+    {
+        /// <summary>
+        /// Returns the per-user config path. On a config load error it passes out the exception and
+        /// the broken file's text, then deletes that file. Returns null when the path taken from
+        /// the error is not an existing file.
+        /// </summary>
+        public static string OpenPropertiesFile(out ConfigurationErrorsException _OpenPropertiesFileEx, out Exception _DeletePropertiesFileEx, out string _PropertiesFileContent)
+        {
+            _OpenPropertiesFileEx = null;
+            _DeletePropertiesFileEx = null;
+            _PropertiesFileContent = null;
+
+            string userConfigPath = null; //프로퍼티 파일 경로(full path)..
+
+            try
+            {
+                userConfigPath = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath;
+                return userConfigPath;
+            }
+            catch(ConfigurationErrorsException openEx)
+            {
+                _OpenPropertiesFileEx = openEx;
+                userConfigPath = UnicornExceptionApi.GetFileNameByCfgErrorEx(openEx);
+                string propFileCnt = UnicornExceptionApi.GetPropertyFileContent(userConfigPath);
+                _PropertiesFileContent = propFileCnt;
+
+                try
+                {
+                    if (!File.Exists(userConfigPath))
+                        return null;
+
+                    FileInfo fInfo = new FileInfo(userConfigPath);
+
+                    FileSystemWatcher watcher = new FileSystemWatcher(fInfo.Directory.FullName, fInfo.Name);
+
+                    File.Delete(userConfigPath);
+
+                    // A file can still exist right after Delete while another handle holds it
+                    // open. In that case this waits up to 5 seconds for the Deleted event, and a
+                    // timeout is passed out as an exception instead of being thrown.
+                    if (File.Exists(userConfigPath))
+                    {
+                         var p = watcher.WaitForChanged(WatcherChangeTypes.Deleted, 5 * 1000); // TimeOut : 5 sec...
+
+                        if (p.TimedOut) // Timeout ????
+                            _DeletePropertiesFileEx = new Exception("Timeout Delete Property File"); //삭제 체크에 실패했네...
+                    }
+                }
+                catch(Exception ex)
+                {
+                    _DeletePropertiesFileEx = ex; // IO 에러..
+                }                
+            }
+
+            return userConfigPath;
+        }
+    }
+}
