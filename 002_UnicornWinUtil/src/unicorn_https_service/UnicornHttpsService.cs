@@ -100,7 +100,7 @@ namespace unicorn_https_service
             }
             catch (Exception ex)
             {
-                Crashes.TrackError(ex, UnicornAppCenter.AppCenterProperty);
+                Crashes.TrackError(ex, UnicornAppCenterApi.AppCenterProperty);
                 UnicornWinLogApi.LogWriter.Write(ex, "Close Service Host");
             }
 
@@ -113,7 +113,7 @@ namespace unicorn_https_service
             }
             catch (Exception ex)
             {
-                Crashes.TrackError(ex, UnicornAppCenter.AppCenterProperty);
+                Crashes.TrackError(ex, UnicornAppCenterApi.AppCenterProperty);
                 UnicornWinLogApi.LogWriter.Write(ex, "Stop VPN");
             }
 

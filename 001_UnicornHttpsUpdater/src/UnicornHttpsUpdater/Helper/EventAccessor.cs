@@ -72,7 +72,7 @@ namespace UnicornHttpsUpdater.Helper
 
                 UnicornWinLogApi.LogWriter.Write("Exit Process Error", sb.ToString());
                 ErrorAttachmentLog[] attachLogs = new ErrorAttachmentLog[] { ErrorAttachmentLog.AttachmentWithText(sb.ToString(), "sendTerminateProcess.txt") };
-                Crashes.TrackError(new Exception("Send Terminate Event Error"), UnicornAppCenter.AppCenterProperty, attachLogs);
+                Crashes.TrackError(new Exception("Send Terminate Event Error"), UnicornAppCenterApi.AppCenterProperty, attachLogs);
             }
 
             // Service checks run only after the app process has gone, since the app may still
@@ -107,7 +107,7 @@ namespace UnicornHttpsUpdater.Helper
             {
                 UnicornWinLogApi.LogWriter.Write("Exit Process Error", "Wait Service Stop Timeout");
 
-                Crashes.TrackError(new Exception("Wait Service Stop Timeout"), UnicornAppCenter.AppCenterProperty);
+                Crashes.TrackError(new Exception("Wait Service Stop Timeout"), UnicornAppCenterApi.AppCenterProperty);
                 WindowPopupManager.PopupMsgBoxQNABySetText("유니콘 서비스가 종료되지 않았습니다.\n컴퓨터 재시작 후 업데이트를 하시거나 관리자에게 문의해주세요");
                 return false;
             }
@@ -119,7 +119,7 @@ namespace UnicornHttpsUpdater.Helper
                         ErrorAttachmentLog.AttachmentWithText(aException.StackTrace, "exStackTrace.txt"),
                         ErrorAttachmentLog.AttachmentWithText(aException.Message, "exMessage.txt")
                     };
-                Crashes.TrackError(new Exception("Wait Service Stop Exception"), UnicornAppCenter.AppCenterProperty, attachLogs);
+                Crashes.TrackError(new Exception("Wait Service Stop Exception"), UnicornAppCenterApi.AppCenterProperty, attachLogs);
 
                 WindowPopupManager.PopupMsgBoxQNABySetText("업데이트중 유니콘 서비스에 문제가 발생하였습니다.\n컴퓨터 재시작 후 업데이트를 하시거나 관리자에게 문의해주세요");
                 return false;

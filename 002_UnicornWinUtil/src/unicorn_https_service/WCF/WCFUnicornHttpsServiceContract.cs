@@ -116,7 +116,7 @@ namespace unicorn_https_service.WCF
             sysInfoSb.AppendLine(dllDepLog);
 
             UnicornWinLogApi.LogWriter.Write(wcfError.Ex, "WCF Error", sysInfoSb.ToString());
-            Crashes.TrackError(wcfError.Ex, UnicornAppCenter.AppCenterProperty, attachedLogs);
+            Crashes.TrackError(wcfError.Ex, UnicornAppCenterApi.AppCenterProperty, attachedLogs);
         }
 
         public UnicornHTTPS.WCF.WcfError WCF_SetSystemDNSAddr(List<IPAddress> sysDNSipv4, List<IPAddress> sysDNSipv6)
