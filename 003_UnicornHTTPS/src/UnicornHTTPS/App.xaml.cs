@@ -13,7 +13,6 @@ using UnicornHTTPS.Helper;
 using UnicornHTTPS.Properties;
 using UnicornHTTPS.Views;
 using UnicornHTTPS.WCF;
-using UnicornHTTPS.WinDivertAPI;
 using UnicornWinUtil;
 using UnicornWinUtil.UI;
 

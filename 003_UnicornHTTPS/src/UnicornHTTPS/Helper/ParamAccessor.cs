@@ -36,7 +36,7 @@ namespace UnicornHTTPS.Helper
         }
 
         /// <summary>
-        /// 창 닫기 버튼 사용 Flag : true - 트레이 최소화 / false - 프로그램 종료
+        /// 창 닫기 버튼 사용 Flag : true - 프로그램 종료 / false - 트레이 최소화
         /// </summary>
         public static bool CloseTray
         {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using UnicornHTTPS.Views.MsgBox;
 using UnicornWinUtil.UI.MsgBox;
-using UnicornWinUtil.UI.SubWindow;
 
 namespace UnicornHTTPS.Helper
 {

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace UnicornHTTPS.ViewModels
 {
@@ -9,7 +10,7 @@ namespace UnicornHTTPS.ViewModels
         /// <summary>
         /// Raised only when there are subscribers; the name must match the bound property.
         /// </summary>
-        protected void OnPropertyChanged(string propertyName)
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             if (PropertyChanged != null)
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));

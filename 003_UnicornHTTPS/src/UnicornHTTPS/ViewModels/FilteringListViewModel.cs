@@ -8,11 +8,9 @@ using System.Windows.Input;
 using UnicornHTTPS.Helper;
 using UnicornHTTPS.ViewModels.SubFilteringList;
 using UnicornHTTPS.WCF;
-using UnicornWinUtil.ExceptionHandle;
-using UnicornWinUtil.UnicornWinLogApi;
-using UnicornWinUtil.UnicornWinProgramApi;
-using UnicornWinUtil.UnicornWinRegistryApi;
-using UnicornWinUtil.UnicornWinSystemPathApi.InstalledBrowser;
+using static UnicornWinUtil.UnicornWinLogApi;
+using static UnicornWinUtil.UnicornWinProgramApi;
+using static UnicornWinUtil.UnicornWinRegistryApi;
 using unicorn_win_util_dotnet.UnicornWinMVVM;
 
 namespace UnicornHTTPS.ViewModels

@@ -14,11 +14,9 @@ using UnicornHTTPS.Properties;
 using UnicornHTTPS.ViewModels.SubInstalledAppBrowser;
 using UnicornHTTPS.WCF;
 using UnicornWinUtil;
-using UnicornWinUtil.ExceptionHandle;
 using UnicornWinUtil.UI;
-using UnicornWinUtil.UnicornWinLogApi;
-using UnicornWinUtil.UnicornWinProgramApi;
-using UnicornWinUtil.UnicornWinSystemPathApi.InstalledBrowser;
+using static UnicornWinUtil.UnicornWinLogApi;
+using static UnicornWinUtil.UnicornWinProgramApi;
 using unicorn_win_util_dotnet.UnicornWinMVVM;
 
 

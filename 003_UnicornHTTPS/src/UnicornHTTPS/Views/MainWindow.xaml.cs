@@ -10,7 +10,7 @@ using WPFToggleSwitch;
 using UnicornHTTPS.Helper;
 using System.Windows.Forms;
 using System.Drawing;
-using UnicornWinUtil.UnicornWinLogApi;
+using static UnicornWinUtil.UnicornWinLogApi;
 using unicorn_win_util_dotnet.UnicornWinMVVM;
 
 namespace UnicornHTTPS.Views
