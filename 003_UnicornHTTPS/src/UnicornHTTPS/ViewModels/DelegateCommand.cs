@@ -1,28 +1,19 @@
 using System;
-using System.Windows.Input;
+using unicorn_win_util_dotnet.UnicornWinMVVM;
 
 namespace UnicornHTTPS.ViewModels
 {
     /// <summary>
-    /// Runs an action with or without the command parameter; it can always execute.
+    /// A RelayCommand that takes an action with or without the command parameter.
     /// </summary>
-    public class DelegateCommand : ICommand
+    public class DelegateCommand : RelayCommand<object>
     {
-        private readonly Action<object> _Execute;
-
-        public event EventHandler CanExecuteChanged { add { } remove { } }
-
-        public DelegateCommand(Action execute) : this(obj => execute())
+        public DelegateCommand(Action execute) : base(obj => execute())
         {
         }
 
-        public DelegateCommand(Action<object> execute)
+        public DelegateCommand(Action<object> execute) : base(execute)
         {
-            _Execute = execute;
         }
-
-        public bool CanExecute(object parameter) => true;
-
-        public void Execute(object parameter) => _Execute(parameter);
     }
 }
