@@ -86,7 +86,7 @@ namespace UnicornHTTPS.Tests
         public void ServiceOpensItsHostOnStartAndStopsTheCoreOnStop()
         {
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-            string logPath = Path.Combine(baseDir, Path.Combine("C:\\ProgramData", "BraneLix\\Unicorn HTTPS\\Log"), UnicornWinVersionApi.GetAppVersion(), "service_log.txt");
+            string logPath = Path.Combine(baseDir, Path.Combine("C:\\ProgramData", "Unicorn Soft\\Unicorn HTTPS\\Log"), UnicornWinVersionApi.GetAppVersion(), "service_log.txt");
             Directory.CreateDirectory(Path.GetDirectoryName(logPath));
             File.WriteAllText(logPath, string.Empty);
             string currentDir = Directory.GetCurrentDirectory();

@@ -4,12 +4,13 @@ using System.Runtime.InteropServices;
 namespace mshtml
 {
     /// <summary>
-    /// Minimal COM view of an HTML element; the GUID and DispIds must match the mshtml interface or
-    /// calls fail at runtime.
+    /// Minimal COM view of an HTML element, called through IDispatch by DispId; the GUID and DispIds
+    /// must match the mshtml interface or calls fail at runtime.
     /// </summary>
     [ComImport]
     [TypeIdentifier]
     [Guid("3050F1FF-98B5-11CF-BB82-00AA00BDCE0B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLElement
     {
         [DispId(-2147417108)]

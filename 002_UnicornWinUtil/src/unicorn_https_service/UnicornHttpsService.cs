@@ -67,14 +67,12 @@ namespace unicorn_https_service
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 
             // Initialize LogWriter.
-            string commonAppDataLogDir = Path.Combine("C:\\ProgramData", "BraneLix\\Unicorn HTTPS\\Log");
-            string commonAppDataActiveLogDir = Path.Combine(commonAppDataLogDir, UnicornWinVersionApi.GetAppVersion());
-            string serviceLogFileName = Path.Combine(commonAppDataActiveLogDir, "service_log.txt");
+            UnicornWinLogApi.FilePath.Init("Unicorn HTTPS");
+            string serviceLogFileName = Path.Combine(UnicornWinLogApi.FilePath.LOG_DIRECTORY_PATH, UnicornWinLogApi.FilePath.SERVICE_LOG_FILE_NAME);
             UnicornWinLogApi.LogWriter.Init(serviceLogFileName, false);
 
             // Initialize UserId
-            string userIdFilePath = Path.Combine("C:\\ProgramData", "BraneLix\\Unicorn HTTPS\\user_id.txt");
-            UnicornUserIdApi.Init(userIdFilePath, false);
+            UnicornUserIdApi.Init(UnicornWinLogApi.FilePath.USER_ID_FILE_PATH, false);
             AppCenter.SetUserId(UnicornUserIdApi.UserId);
         }
 

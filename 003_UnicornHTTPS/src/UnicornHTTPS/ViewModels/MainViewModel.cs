@@ -71,7 +71,7 @@ namespace UnicornHTTPS.ViewModels
 
         /// <summary>
         /// Runs off the UI thread while the busy indicator shows. A failure asks to retry; without a
-        /// retry the switch goes back off and the tray stays as it was.
+        /// retry what was started is stopped, the switch goes back off and the tray stays as it was.
         /// </summary>
         private void StartBypass()
         {
@@ -93,6 +93,14 @@ namespace UnicornHTTPS.ViewModels
                 {
                     ProcessFilterManager.InitProcessFilterList();
                     ParamAccessor.RunStatus = true;
+                    ParamAccessor.Save();
+                }
+                else
+                {
+                    // What went through before the failure is stopped, so the service matches the switch.
+                    UnicornHttpsServiceClient.StopBypass();
+                    UnicornHttpsServiceClient.StopDnsChange();
+                    ParamAccessor.RunStatus = false;
                     ParamAccessor.Save();
                 }
 
