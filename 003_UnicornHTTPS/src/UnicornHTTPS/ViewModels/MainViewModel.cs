@@ -35,6 +35,7 @@ namespace UnicornHTTPS.ViewModels
                 else
                 {
                     StopBypass();
+                    App.MainView.NotifyChange();
                 }
             }
         }
@@ -98,10 +99,7 @@ namespace UnicornHTTPS.ViewModels
                 else
                 {
                     // What went through before the failure is stopped, so the service matches the switch.
-                    UnicornHttpsServiceClient.StopBypass();
-                    UnicornHttpsServiceClient.StopDnsChange();
-                    ParamAccessor.RunStatus = false;
-                    ParamAccessor.Save();
+                    StopBypass();
                 }
 
                 DispatchService.Invoke(() =>
@@ -126,7 +124,6 @@ namespace UnicornHTTPS.ViewModels
             UnicornHttpsServiceClient.StopDnsChange();
             ParamAccessor.RunStatus = false;
             ParamAccessor.Save();
-            App.MainView.NotifyChange();
         }
     }
 }
