@@ -35,6 +35,43 @@ namespace UnicornHTTPS.Tests
             Assert.EndsWith(" : Title", lines[2]);
             Assert.Equal("content", lines[3]);
             Assert.Contains("System.InvalidOperationException: boom", ReadLog());
+
+            // A report file goes where it is told, into a folder made for it.
+            string reportPath = Path.Combine(_TempDir, "Log", "procListContent.txt");
+            UnicornWinLogApi.LogWriter.Write("process list", reportPath, false);
+            Assert.Equal("process list" + Environment.NewLine, File.ReadAllText(reportPath));
+        }
+
+        [Fact]
+        public void UserIdApiReadsTheIdWithoutItsLineBreakAndRenewsAnEmptyFile()
+        {
+            string idPath = Path.Combine(_TempDir, "user_id.txt");
+            string id = Guid.NewGuid().ToString();
+            File.WriteAllText(idPath, id + Environment.NewLine);
+            UnicornUserIdApi.Init(idPath, false);
+            Assert.Equal(id, UnicornUserIdApi.UserId);
+
+            // An empty file is what a failed first write leaves behind; it holds no id.
+            File.WriteAllText(idPath, string.Empty);
+            UnicornUserIdApi.Init(idPath, false);
+            Assert.NotEqual(string.Empty, UnicornUserIdApi.UserId);
+        }
+
+        [Fact]
+        public void AdminRestartStartsTheExecutableFromItsOwnFolder()
+        {
+            string currentDir = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(_TempDir);
+            try
+            {
+                var startInfo = UnicornWinProcessApi.GetAdminRestartProcInfo("/adminRestart");
+                Assert.Equal(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar), Path.GetDirectoryName(startInfo.FileName));
+                Assert.Equal("/adminRestart", startInfo.Arguments);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(currentDir);
+            }
         }
 
         [Fact]

@@ -25,9 +25,9 @@ namespace UnicornWinUtil
                 return;
             }
 
-            // ReadAllText keeps the trailing newline written by WriteLine, so UserId ends in a
-            // line break; it can throw if the file is unreadable.
-            UserId = File.ReadAllText(_FilePath);
+            // The trailing newline written by WriteLine is trimmed; this can throw if the file is
+            // unreadable.
+            UserId = File.ReadAllText(_FilePath).Trim();
             if (UserId == null)
             {
                 UserId = string.Empty;
@@ -64,9 +64,9 @@ namespace UnicornWinUtil
 
         private static bool InitUserIdFile()
         {
-            // An existing file is taken as already initialised and its contents are never
-            // validated.
-            if (File.Exists(_FilePath))
+            // An existing file is taken as already initialised unless it is empty, as a file
+            // whose GUID was never written is.
+            if (File.Exists(_FilePath) && new FileInfo(_FilePath).Length > 0)
             {
                 return true;
             }

@@ -34,16 +34,18 @@ namespace UnicornWinUtil
         {
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-                ManagementObjectCollection objectCollection = searcher.Get();
-                foreach (ManagementBaseObject managementBaseObject in objectCollection)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+                using (ManagementObjectCollection objectCollection = searcher.Get())
                 {
-                    // A null property value throws here and is turned into an empty string by the
-                    // catch.
-                    return managementBaseObject.GetPropertyValue(queryValue).ToString();
-                }
+                    foreach (ManagementBaseObject managementBaseObject in objectCollection)
+                    {
+                        // A null property value throws here and is turned into an empty string by
+                        // the catch.
+                        return managementBaseObject.GetPropertyValue(queryValue).ToString();
+                    }
 
-                return "";
+                    return "";
+                }
             }
             catch (Exception)
             {

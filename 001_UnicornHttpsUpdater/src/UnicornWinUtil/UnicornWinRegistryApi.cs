@@ -323,6 +323,13 @@ namespace UnicornWinUtil
                         // loop are overwritten.
                         failInfo = stb.ToString();
                     }
+                    finally
+                    {
+                        registryKey7?.Dispose();
+                        registryKey6?.Dispose();
+                        registryKey5?.Dispose();
+                        registryKey4?.Dispose();
+                    }
 
                 }
 
@@ -398,6 +405,10 @@ namespace UnicornWinUtil
                         PrintRegistryKey(subKey, stb, 1);
 
                         failInfo = stb.ToString();
+                    }
+                    finally
+                    {
+                        registryKey4?.Dispose();
                     }
 
                 }
@@ -495,9 +506,10 @@ namespace UnicornWinUtil
                 string result = string.Empty;
                 try
                 {
-                    RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\UnicornHttpsService");
-
-                    result = registryKey.GetValue("ImagePath").ToString();
+                    using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\UnicornHttpsService"))
+                    {
+                        result = registryKey.GetValue("ImagePath").ToString();
+                    }
                 }
                 catch (Exception)
                 {
@@ -538,6 +550,10 @@ namespace UnicornWinUtil
                 {
                     // Partial output already built is kept, followed by the exception text.
                     sb.AppendLine(ex.ToString());
+                }
+                finally
+                {
+                    registryKey.Dispose();
                 }
 
                 return sb.ToString();

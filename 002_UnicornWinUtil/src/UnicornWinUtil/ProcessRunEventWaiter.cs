@@ -50,14 +50,18 @@ namespace UnicornWinUtil
         }
 
         /// <summary>
-        /// _IsRun is cleared before disposal, so a waiter woken afterwards exits instead of
-        /// invoking the callback.
+        /// _IsRun is cleared before disposal, and this object's own wait loop is woken by one Set,
+        /// so it exits instead of invoking the callback.
         /// </summary>
         public void CloseEventHandle()
         {
             if (_EventWaitHandle == null)
                 return;
-            _IsRun = false;
+            if (_IsRun)
+            {
+                _IsRun = false;
+                _EventWaitHandle.Set();
+            }
             _EventWaitHandle.Dispose();
             _EventWaitHandle = null;
         }
@@ -77,8 +81,6 @@ namespace UnicornWinUtil
                     if (_EventWaitHandle == null)
                         return;
                     
-                    // Disposing the handle while this call is blocked can throw inside the task,
-                    // and that exception is not observed.
                     _EventWaitHandle.WaitOne();                    
                     if (_IsRun == false)
                     {

@@ -847,7 +847,15 @@ namespace UnicornWinUtil
 
                 foreach (var proc in procList)
                 {
-                    stb.AppendLine("- " + proc.ProcessName);
+                    // A process that has exited meanwhile throws on ProcessName.
+                    try
+                    {
+                        stb.AppendLine("- " + proc.ProcessName);
+                    }
+                    catch (Exception)
+                    {
+                        stb.AppendLine("- Fail ProcessName");
+                    }
                 }
 
                 log = stb.ToString();

@@ -25,8 +25,8 @@ namespace UnicornWinUtil
             if (InitDirectory() == false)
                 return;
 
-            // The file is written with WriteLine, so the value keeps its trailing newline.
-            UserId = System.IO.File.ReadAllText(_FilePath);
+            // The file is written with WriteLine; the trailing newline is not part of the id.
+            UserId = System.IO.File.ReadAllText(_FilePath).Trim();
             if (UserId == null)
                 UserId = string.Empty;
         }
@@ -56,7 +56,8 @@ namespace UnicornWinUtil
 
         private static bool InitUserIdFile()
         {
-            if (System.IO.File.Exists(_FilePath) == true)
+            // An empty file is one whose GUID was never written, so it is made again.
+            if (System.IO.File.Exists(_FilePath) == true && new FileInfo(_FilePath).Length > 0)
                 return true;
 
             //file 생성

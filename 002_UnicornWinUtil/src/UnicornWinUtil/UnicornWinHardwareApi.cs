@@ -35,13 +35,15 @@ namespace UnicornWinUtil
         {
             try
             {
-                ManagementObjectSearcher mbs = new ManagementObjectSearcher(query);
-                ManagementObjectCollection queryCollection = mbs.Get();
-                foreach (ManagementObject item in queryCollection)
+                using (ManagementObjectSearcher mbs = new ManagementObjectSearcher(query))
+                using (ManagementObjectCollection queryCollection = mbs.Get())
                 {
-                    return item.GetPropertyValue(queryValue).ToString();
+                    foreach (ManagementObject item in queryCollection)
+                    {
+                        return item.GetPropertyValue(queryValue).ToString();
+                    }
+                    return "";
                 }
-                return "";
             }
             catch (Exception) 
             {

@@ -115,13 +115,14 @@ namespace UnicornWinUtil
 
             public static void Write(string log, string filePath, bool append)
             {
-                if (InitDirectory() == false)
-                {
-                    return;
-                }
-
                 try
                 {
+                    // The folder is the given file's own, not the main log's.
+                    string directoryPath = Path.GetDirectoryName(filePath);
+                    if (string.IsNullOrEmpty(directoryPath) == false)
+                    {
+                        Directory.CreateDirectory(directoryPath);
+                    }
 
                     using (StreamWriter writer = new StreamWriter(filePath, append))
                     {

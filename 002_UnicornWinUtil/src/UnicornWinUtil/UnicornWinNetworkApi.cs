@@ -97,8 +97,8 @@ namespace UnicornWinUtil
         public static class DNS
         {
             /// <summary>
-            /// Returns up to two DNS servers of the adapter that owns the local IPv4 address, each
-            /// packed as an Int32 in machine byte order. Unfilled slots stay 0. Only the first
+            /// Returns up to two IPv4 DNS servers of the adapter that owns the local IPv4 address,
+            /// each packed as an Int32 in machine byte order. Unfilled slots stay 0. Only the first
             /// matching adapter is used, and the loop stops even if it has no DNS servers.
             /// </summary>
             public static int[] GetUserDNSAddr()
@@ -135,8 +135,9 @@ namespace UnicornWinUtil
                     {
                         if (dnsIdx > 1)
                             break;
-                        // ToInt32 reads the first 4 bytes only, so for an IPv6 DNS entry only its
-                        // prefix is stored.
+                        // An IPv6 server does not fit the IPv4 slots.
+                        if (dnsIP.AddressFamily != AddressFamily.InterNetwork)
+                            continue;
                         dnsAddr[dnsIdx++] = BitConverter.ToInt32(dnsIP.GetAddressBytes(), 0);
                     }
                     break;
@@ -344,8 +345,10 @@ namespace UnicornWinUtil
                 {
                     try
                     {
-                        Ping p = new Ping();
-                        result = p.Send(hostname, timeout);
+                        using (Ping p = new Ping())
+                        {
+                            result = p.Send(hostname, timeout);
+                        }
                     }
                     catch (Exception )
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Security.Principal;
 using System.Diagnostics;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 
 namespace UnicornWinUtil
@@ -90,9 +91,9 @@ namespace UnicornWinUtil
         {
             ProcessStartInfo processStartInfo = new ProcessStartInfo();
             processStartInfo.UseShellExecute = true;
-            // FriendlyName is the executable file name, resolved against WorkingDirectory by the
-            // shell. This only works when the current directory holds the executable.
-            processStartInfo.FileName = AppDomain.CurrentDomain.FriendlyName;
+            // FriendlyName is the executable file name; it is joined to the executable's folder,
+            // which need not be the current directory.
+            processStartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppDomain.CurrentDomain.FriendlyName);
             processStartInfo.WorkingDirectory = Environment.CurrentDirectory;
             // "runas" requests elevation and needs UseShellExecute = true.
             processStartInfo.Verb = "runas";

@@ -258,6 +258,13 @@ namespace UnicornWinUtil
                         PrintRegistryKey(startMenuInternetRegistryKey, stb, 1);
                         failInfo = stb.ToString();
                     }
+                    finally
+                    {
+                        commandKey?.Dispose();
+                        openKey?.Dispose();
+                        shellKey?.Dispose();
+                        versionKey?.Dispose();
+                    }
                 }
 
                 return retList.AsEnumerable<string>();
@@ -331,6 +338,10 @@ namespace UnicornWinUtil
                         stb.AppendLine("<Registry Info>");
                         PrintRegistryKey(appPathsRegistryKey, stb, 1);
                         failInfo = stb.ToString();
+                    }
+                    finally
+                    {
+                        fileKey?.Dispose();
                     }
                 }
 
@@ -419,8 +430,10 @@ namespace UnicornWinUtil
 
                 try
                 {
-                    RegistryKey serviceKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\UnicornHttpsService");
-                    path = serviceKey.GetValue("ImagePath").ToString();
+                    using (RegistryKey serviceKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\UnicornHttpsService"))
+                    {
+                        path = serviceKey.GetValue("ImagePath").ToString();
+                    }
                 }
                 catch (Exception)
                 {
@@ -460,6 +473,10 @@ namespace UnicornWinUtil
                 catch (Exception ex)
                 {
                     stb.AppendLine(ex.ToString());
+                }
+                finally
+                {
+                    appPathKey.Dispose();
                 }
 
                 return stb.ToString();

@@ -83,7 +83,8 @@ namespace UnicornWinUtil
         {
             bool isInstalled = false;
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_QuickFixEngineering"))
-                foreach (ManagementObject mo in searcher.Get())
+            using (ManagementObjectCollection hotFixes = searcher.Get())
+                foreach (ManagementObject mo in hotFixes)
                 {
                     Console.WriteLine(mo.Properties["HotFixID"].Value);
                     // A null HotFixID would throw here. The search keeps going after a match.

@@ -119,7 +119,16 @@ namespace UnicornWinUtil
                 }
 
                 //Recurse into subdirectories of this directory.
-                string[] subdirectoryEntries = Directory.GetDirectories(targetDirectory);
+                string[] subdirectoryEntries;
+                try
+                {
+                    subdirectoryEntries = Directory.GetDirectories(targetDirectory);
+                }
+                catch (Exception)
+                {
+                    // A folder that vanished or denies listing its subfolders is skipped too.
+                    return;
+                }
                 foreach (string subdirectory in subdirectoryEntries)
                 {
                     if (cancellationTokenSource != null)

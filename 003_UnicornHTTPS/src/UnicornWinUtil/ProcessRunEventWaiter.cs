@@ -53,9 +53,13 @@ namespace UnicornWinUtil
             if (_EventWaitHandle == null)
                 return;
 
-            // With _IsRun false, the wait loop exits the next time it wakes instead of running the
-            // callback.
-            _IsRun = false;
+            // With _IsRun false, the wait loop exits instead of running the callback; one Set
+            // wakes this object's own waiting loop for that.
+            if (_IsRun)
+            {
+                _IsRun = false;
+                _EventWaitHandle.Set();
+            }
 
             _EventWaitHandle.Dispose();
             _EventWaitHandle = null;

@@ -838,9 +838,13 @@ namespace UnicornWinUtil
 
             var stb = new StringBuilder();
             stb.AppendLine(filePath + " is locked");
-            // Unlike GetWhoIsLokingFileLog, ProcessName is not guarded here. A process that exits
-            // mid-enumeration makes this call throw.
-            foreach (var process in list) { stb.AppendLine("- " + process.ProcessName); }
+            // As in GetWhoIsLokingFileLog, a process that exits mid-enumeration throws on
+            // ProcessName and is listed as a failure.
+            foreach (var process in list)
+            {
+                try { stb.AppendLine("- " + process.ProcessName); }
+                catch (Exception) { stb.AppendLine("- Fail ProcessName"); }
+            }
 
             log = stb.ToString();
             return true;

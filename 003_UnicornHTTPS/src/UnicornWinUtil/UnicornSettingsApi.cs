@@ -39,19 +39,21 @@ namespace UnicornWinUtil
 
                     FileInfo fInfo = new FileInfo(userConfigPath);
 
-                    FileSystemWatcher watcher = new FileSystemWatcher(fInfo.Directory.FullName, fInfo.Name);
-
-                    File.Delete(userConfigPath);
-
-                    // A file can still exist right after Delete while another handle holds it
-                    // open. In that case this waits up to 5 seconds for the Deleted event, and a
-                    // timeout is passed out as an exception instead of being thrown.
-                    if (File.Exists(userConfigPath))
+                    using (FileSystemWatcher watcher = new FileSystemWatcher(fInfo.Directory.FullName, fInfo.Name))
                     {
-                         var p = watcher.WaitForChanged(WatcherChangeTypes.Deleted, 5 * 1000); // TimeOut : 5 sec...
+                        File.Delete(userConfigPath);
 
-                        if (p.TimedOut) // Timeout ????
-                            _DeletePropertiesFileEx = new Exception("Timeout Delete Property File"); //삭제 체크에 실패했네...
+                        // A file can still exist right after Delete while another handle holds it
+                        // open. In that case this waits up to 5 seconds for the Deleted event, and a
+                        // timeout is passed out as an exception instead of being thrown, unless the
+                        // file went away before the wait began.
+                        if (File.Exists(userConfigPath))
+                        {
+                             var p = watcher.WaitForChanged(WatcherChangeTypes.Deleted, 5 * 1000); // TimeOut : 5 sec...
+
+                            if (p.TimedOut && File.Exists(userConfigPath)) // Timeout ????
+                                _DeletePropertiesFileEx = new Exception("Timeout Delete Property File"); //삭제 체크에 실패했네...
+                        }
                     }
                 }
                 catch(Exception ex)

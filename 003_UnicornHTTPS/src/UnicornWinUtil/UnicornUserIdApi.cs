@@ -29,8 +29,8 @@ namespace UnicornWinUtil
             if (!InitDirectory())
                 return;
                         
-            // The id is the whole file text, so it includes the line break that WriteLine added.
-            UserId = File.ReadAllText(_FilePath);
+            // The id is the file text without the line break that WriteLine added.
+            UserId = File.ReadAllText(_FilePath).Trim();
             if(UserId == null)
                 UserId = string.Empty;
         }
@@ -65,8 +65,8 @@ namespace UnicornWinUtil
         {
             try
             {
-                // An existing file is kept as it is; only a newly created file gets a GUID.
-                if (File.Exists(_FilePath))
+                // An existing file is kept as it is; only a new or empty file gets a GUID.
+                if (File.Exists(_FilePath) && new FileInfo(_FilePath).Length > 0)
                     return true;
 
                 using (File.Create(_FilePath))

@@ -34,14 +34,16 @@ namespace UnicornWinUtil
         {
             try
             {
-                var queryResult = new ManagementObjectSearcher(query);
-
-                foreach (ManagementObject managementObject in queryResult.Get())
+                using (var queryResult = new ManagementObjectSearcher(query))
+                using (var queryCollection = queryResult.Get())
                 {
-                    return managementObject.GetPropertyValue(queryValue).ToString();
-                }
+                    foreach (ManagementObject managementObject in queryCollection)
+                    {
+                        return managementObject.GetPropertyValue(queryValue).ToString();
+                    }
 
-                return "";
+                    return "";
+                }
             }
             catch (Exception)
             {

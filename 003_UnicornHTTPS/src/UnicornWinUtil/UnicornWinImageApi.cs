@@ -29,6 +29,11 @@ namespace UnicornWinUtil
             {
                 Console.WriteLine(e);
             }
+            finally
+            {
+                // The bitmap is a copy, so the icon and its handle can go.
+                icon?.Dispose();
+            }
 
             return result;
         }

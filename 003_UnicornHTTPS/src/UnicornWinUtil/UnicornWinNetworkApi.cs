@@ -125,6 +125,9 @@ namespace UnicornWinUtil
                                 // never overrun.
                                 if (dnsAddrCount > 1) // 어차피 2개 까지만 사용함
                                     break;
+                                // An IPv6 server does not fit the IPv4 slots.
+                                if (dnsAddr.AddressFamily != AddressFamily.InterNetwork)
+                                    continue;
 
                                 dnsAddrArray[dnsAddrCount++] = BitConverter.ToInt32(dnsAddr.GetAddressBytes(), 0);
                             }
@@ -352,8 +355,10 @@ namespace UnicornWinUtil
                 {
                     try
                     {
-                        System.Net.NetworkInformation.Ping p = new System.Net.NetworkInformation.Ping();
-                        reply = p.Send(hostname, timeout);
+                        using (System.Net.NetworkInformation.Ping p = new System.Net.NetworkInformation.Ping())
+                        {
+                            reply = p.Send(hostname, timeout);
+                        }
                     }
                     catch (Exception)
                     {

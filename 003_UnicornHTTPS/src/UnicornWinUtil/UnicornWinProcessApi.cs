@@ -88,7 +88,8 @@ namespace UnicornWinUtil
             ProcessStartInfo sInfo = new ProcessStartInfo();
 
             sInfo.UseShellExecute = true;
-            sInfo.FileName = AppDomain.CurrentDomain.FriendlyName;
+            // The executable's folder need not be the current directory.
+            sInfo.FileName = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppDomain.CurrentDomain.FriendlyName);
             sInfo.WorkingDirectory = Environment.CurrentDirectory;
             // The "runas" verb together with shell execute asks Windows for elevation.
             sInfo.Verb = "runas";

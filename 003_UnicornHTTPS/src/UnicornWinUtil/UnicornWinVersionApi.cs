@@ -66,14 +66,16 @@ namespace UnicornWinUtil
         static public bool IsKB3033929Installed()
         {
             var result = false;
-            var searcher = new ManagementObjectSearcher("select * from Win32_QuickFixEngineering");
-
-            foreach (var o in searcher.Get())
+            using (var searcher = new ManagementObjectSearcher("select * from Win32_QuickFixEngineering"))
+            using (var hotFixes = searcher.Get())
             {
-                var quickFixEngeneering = (ManagementObject)o;
-                Console.WriteLine(quickFixEngeneering.Properties["HotFixID"].Value);
-                if (quickFixEngeneering.Properties["HotFixID"].Value.ToString() == "KB3033929")
-                    result = true;
+                foreach (var o in hotFixes)
+                {
+                    var quickFixEngeneering = (ManagementObject)o;
+                    Console.WriteLine(quickFixEngeneering.Properties["HotFixID"].Value);
+                    if (quickFixEngeneering.Properties["HotFixID"].Value.ToString() == "KB3033929")
+                        result = true;
+                }
             }
 
             return result;

@@ -52,11 +52,11 @@ namespace UnicornHttpsUpdater.Helper
 
                 sb.AppendLine("- Send Kill Event to App is Fail");
                 // Only the first matching process is killed; if the app has already exited between
-                // the checks, FirstOrDefault returns null.
+                // the checks, FirstOrDefault returns null and there is nothing to kill.
                 Process[] unicornProcess = Process.GetProcessesByName(UNICORN_PROCESS_NAME);
                 Process process = unicornProcess.FirstOrDefault();
 
-                process.Kill();
+                process?.Kill();
 
 
                 if (WaitUnicornAppExit() == false)

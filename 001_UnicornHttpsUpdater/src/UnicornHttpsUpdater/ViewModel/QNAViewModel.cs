@@ -293,6 +293,12 @@ namespace UnicornHttpsUpdater.ViewModel
 
                                 WindowPopupManager.PopupMsgBoxInfo(MAIL_ERR_GUIDE_MSG);
                             }
+                            finally
+                            {
+                                // A failed send also lets go of the zip and the SMTP connection.
+                                mailMsg.Dispose();
+                                smtpClient.Dispose();
+                            }
                             // The window closes after both success and a send failure; only
                             // validation errors leave it open for correction.
                             _Window.Close();

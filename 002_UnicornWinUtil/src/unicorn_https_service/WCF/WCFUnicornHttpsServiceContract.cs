@@ -342,8 +342,10 @@ namespace unicorn_https_service.WCF
 
             try
             {
-                ServiceController ctl = new ServiceController(_ServiceName);
-                ctl.Stop();
+                using (ServiceController ctl = new ServiceController(_ServiceName))
+                {
+                    ctl.Stop();
+                }
             }
             catch (Exception ex)
             {

@@ -104,6 +104,10 @@ namespace UnicornHTTPS.Helper
 
                         WindowPopupManager.PopupMsgBoxQNA("업데이터를 실행하지 못하였습니다.");
                     }
+                    finally
+                    {
+                        updaterProcess.Dispose();
+                    }
                 }
             }));
         }
@@ -128,9 +132,9 @@ namespace UnicornHTTPS.Helper
                 var sb = new System.Text.StringBuilder();
                 sb.AppendLine("- Send Kill Event to Updater is Fail");
 
-                // Throws NullReferenceException if the updater exits between the wait and this
-                // lookup, because FirstOrDefault gives null.
-                Process.GetProcessesByName(UNICORN_UPDATER_PROCESS_NAME).FirstOrDefault().Kill();
+                // The updater may exit between the wait and this lookup; FirstOrDefault then gives
+                // null and there is nothing to kill.
+                Process.GetProcessesByName(UNICORN_UPDATER_PROCESS_NAME).FirstOrDefault()?.Kill();
 
                 if (!WaitUnicornUpdaterExit())
                 {

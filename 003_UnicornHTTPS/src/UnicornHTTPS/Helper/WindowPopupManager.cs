@@ -111,15 +111,14 @@ namespace UnicornHTTPS.Helper
         public static void PopupMsgBoxInfo(string text, Window parentWindow = null)
         {
             MsgBoxInfo dialog = null;
-            // The owner is resolved on the calling thread before dispatching, whereas the other
-            // dialogs look it up on the UI thread.
-            var owner = parentWindow;
-            if (owner == null)
-            {
-                owner = GetTopWindow();
-            }
             Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
             {
+                // Like the other dialogs, the owner is looked up on the UI thread.
+                var owner = parentWindow;
+                if (owner == null)
+                {
+                    owner = GetTopWindow();
+                }
                 dialog = new MsgBoxInfo(ParamAccessor.UnicornTitle, text)
                 {
                     Owner = owner,

@@ -95,22 +95,23 @@ namespace UnicornHTTPS.ViewModels
                        (_ScrollChangedCommand = new RelayCommand<object>((obj) =>
                        {
                            var scrollChangeParam = obj as System.Windows.Controls.ScrollChangedEventArgs;
-                           // Icons load on a worker thread, and the collection read there can be
-                           // replaced by UpdateAppListView while the loop runs.
+                           // Icons load on a worker thread; it keeps the collection it started
+                           // with, since UpdateAppListView may replace the bound one meanwhile.
                            System.Threading.Tasks.Task.Run(() =>
                            {
+                               var dataSource = VmAppFilteringInfoDataSource;
                                // Offsets are treated as item indices, so VerticalOffset 10 with
                                // ViewportHeight 8.6 refreshes items 10 to 17; the end is clamped
                                // to the count.
                                int toIdx = (int) (scrollChangeParam.VerticalOffset + scrollChangeParam.ViewportHeight);
-                               if (toIdx > VmAppFilteringInfoDataSource.Count)
+                               if (toIdx > dataSource.Count)
                                {
-                                   toIdx = VmAppFilteringInfoDataSource.Count;
+                                   toIdx = dataSource.Count;
                                }
 
                                for (int idx = (int) scrollChangeParam.VerticalOffset; idx < toIdx; idx++)
                                {
-                                   VmAppFilteringInfoDataSource[idx].UpdateIconImage();
+                                   dataSource[idx].UpdateIconImage();
                                }
                            });
                        })

@@ -21,9 +21,9 @@ namespace UnicornHTTPS.ViewModels
                 return _openLicenseCommand ??
                        (_openLicenseCommand = new DelegateCommand(() =>
                        {
-                           // A relative name, so it is resolved against the process working
-                           // directory and opened by its file association.
-                           Process.Start("LICENSE.html");
+                           // Taken from the executable's folder, whatever the working directory,
+                           // and opened by its file association.
+                           Process.Start(System.IO.Path.Combine(ParamAccessor.APP_START_PATH, "LICENSE.html"));
                        }));
             }
         }

@@ -34,10 +34,10 @@ namespace UnicornHTTPS.ViewModels
             set
             {
                 IEnumerable<VmInstalledAppInfo> filteredInstalledAppInfo = null;
-                // A shorter query may match items that the current list already dropped, so the
-                // search restarts from the full backup; a longer query only narrows the current
-                // list.
-                if (value.Length < SearchTextBox.Length)
+                // A query that does not contain the current one may match items that the current
+                // list already dropped, so the search restarts from the full backup; a query that
+                // extends the current one only narrows the current list.
+                if (value.IndexOf(SearchTextBox, StringComparison.OrdinalIgnoreCase) < 0)
                 {
                     if (String.IsNullOrEmpty(value))
                     {
@@ -78,10 +78,10 @@ namespace UnicornHTTPS.ViewModels
                        (_AddAppCommand = new RelayCommand(() =>
                        {
                            // Items with the same file name are added only once, so the first one
-                           // in list order wins.
+                           // in list order wins. Selected items hidden by the search count too.
                            HashSet<string> fileNameSet = new HashSet<string>();
                            List<VmInstalledAppInfo> selectedAppInfo = new List<VmInstalledAppInfo>();
-                           foreach (var installedAppInfo in InstalledAppInfo)
+                           foreach (var installedAppInfo in BackupInstalledAppInfo)
                            {
                                if (installedAppInfo.ItemSelected == true && fileNameSet.Contains(installedAppInfo.FileName) == false)
                                {
@@ -138,15 +138,17 @@ namespace UnicornHTTPS.ViewModels
                            var scrollChangeParam = obj as System.Windows.Controls.ScrollChangedEventArgs;
                            System.Threading.Tasks.Task.Run(() =>
                            {
+                               // A search may replace the bound collection while this loop runs.
+                               var installedAppInfo = InstalledAppInfo;
                                int toIdx = (int) (scrollChangeParam.VerticalOffset + scrollChangeParam.ViewportHeight);
-                               if (toIdx > InstalledAppInfo.Count)
+                               if (toIdx > installedAppInfo.Count)
                                {
-                                   toIdx = InstalledAppInfo.Count;
+                                   toIdx = installedAppInfo.Count;
                                }
 
                                for (int idx = (int) scrollChangeParam.VerticalOffset; idx < toIdx; idx++)
                                {
-                                   InstalledAppInfo[idx].UpdateIconImage();
+                                   installedAppInfo[idx].UpdateIconImage();
                                }
                            });
                        })
@@ -190,6 +192,8 @@ namespace UnicornHTTPS.ViewModels
 
             SelectedInstalledAppInfo = new List<VmInstalledAppInfo>();
             InstalledAppInfo = new ObservableCollection<VmInstalledAppInfo>();
+            // Searches restart from the backup, which stays this empty list until a load succeeds.
+            BackupInstalledAppInfo = InstalledAppInfo;
             // The field is set directly so the setter's filtering does not run against a
             // collection that is still empty.
             this.Set(ref _SearchTextBox, String.Empty);

@@ -166,9 +166,9 @@ namespace UnicornHTTPS.ViewModels
             str.Append("OS 버전 : " + UnicornWinVersionApi.GetOsVersion() + "%0D%0A");
             str.Append("문의 유형 : " + GetProblemTypeStr() + "%0D%0A");
             str.Append("문의 내용 : %0D%0A");
-            // Only CRLF pairs are encoded; a bare LF or other reserved URI characters such as &
-            // pass through unchanged.
-            str.Append(msg.Replace("\r\n", "%0D%0A"));
+            // The URI's reserved characters % & # are encoded, % first, and every line break,
+            // CRLF or a bare LF, becomes %0D%0A.
+            str.Append(msg.Replace("%", "%25").Replace("&", "%26").Replace("#", "%23").Replace("\r\n", "\n").Replace("\n", "%0D%0A"));
             str.Append("%0D%0A");
             return str.ToString();
         }

@@ -117,9 +117,10 @@ namespace UnicornHTTPS.Views
             {
                 try
                 {
-                    // Parse throws on null or malformed input. The dialog then stays open and IP
-                    // is left unchanged.
-                    System.Net.IPAddress.Parse(IPv6Address);
+                    // Parse throws on null or malformed input, and an IPv4 address is refused the
+                    // same way. The dialog then stays open and IP is left unchanged.
+                    if (System.Net.IPAddress.Parse(IPv6Address).AddressFamily != System.Net.Sockets.AddressFamily.InterNetworkV6)
+                        throw new FormatException();
                 }
                 catch (Exception)
                 {

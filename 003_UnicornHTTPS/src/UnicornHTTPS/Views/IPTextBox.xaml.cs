@@ -342,12 +342,12 @@ namespace UnicornHTTPS.Views
                 _segments[i].CaretIndex = _segments[i].Text.Length;
             }
 
-            // Leading zeros are trimmed when leaving a segment: "007" becomes "7", and "0" is
-            // kept.
+            // Leading zeros are trimmed when leaving a segment: "007" becomes "7", and "0" or
+            // "000" becomes "0".
             if (currentTextBox.Text != "0" && currentTextBox.Text != string.Empty)
             {
                 string trim = currentTextBox.Text.TrimStart('0');
-                currentTextBox.Text = trim;
+                currentTextBox.Text = trim == string.Empty ? "0" : trim;
             }
 
         }
@@ -365,7 +365,7 @@ namespace UnicornHTTPS.Views
             if (currentTextBox.Text != "0" && currentTextBox.Text != string.Empty)
             {
                 string trim = currentTextBox.Text.TrimStart('0');
-                currentTextBox.Text = trim;
+                currentTextBox.Text = trim == string.Empty ? "0" : trim;
             }            
         }
 
