@@ -130,20 +130,20 @@ namespace UnicornWinUtil
                 string failInfo;
 
                 #region StartMenuInternet
-                var list = GetBrowserFromStartMenuInternet(Registry.LocalMachine, ref exceptionList, out failInfo);                
-                webBrowserList.AddRange(list);
+                var fromStartMenuInternet_LocalMachine = GetBrowserFromStartMenuInternet(Registry.LocalMachine, ref exceptionList, out failInfo);                
+                webBrowserList.AddRange(fromStartMenuInternet_LocalMachine);
 
                 if (!string.IsNullOrEmpty(failInfo))
                 {
                     isFailed = true;
                     sbLog.AppendLine("1. Registry.LocalMachine, StartMenuInternet");
-                    BuildLog(ref sbLog, list, failInfo);
+                    BuildLog(ref sbLog, fromStartMenuInternet_LocalMachine, failInfo);
                 }
 
 
                 string failInfo2;
-                var list2 = GetBrowserFromStartMenuInternet(Registry.CurrentUser, ref exceptionList, out failInfo2);
-                webBrowserList.AddRange(list2);
+                var fromStartMenuInternet_CurrentUser = GetBrowserFromStartMenuInternet(Registry.CurrentUser, ref exceptionList, out failInfo2);
+                webBrowserList.AddRange(fromStartMenuInternet_CurrentUser);
 
                 // Once one source has failed, every later source is also written to the log so the
                 // attachment shows the full picture.
@@ -151,34 +151,34 @@ namespace UnicornWinUtil
                 {
                     isFailed = true;
                     sbLog.AppendLine("2. Registry.CurrentUser, StartMenuInternet");
-                    BuildLog(ref sbLog, list2, failInfo2);
+                    BuildLog(ref sbLog, fromStartMenuInternet_CurrentUser, failInfo2);
                 }
                 #endregion
 
                 #region App Path
                 string failInfo3;
-                var list3 = GetBrowserFromAppPaths(Registry.LocalMachine, ref exceptionList, out failInfo3);
-                webBrowserList.AddRange(list3);
+                var fromAppPaths_LocalMachine = GetBrowserFromAppPaths(Registry.LocalMachine, ref exceptionList, out failInfo3);
+                webBrowserList.AddRange(fromAppPaths_LocalMachine);
 
 
                 if (isFailed || !string.IsNullOrEmpty(failInfo3))
                 {
                     isFailed = true;
                     sbLog.AppendLine("3. Registry.LocalMachine, AppPaths");
-                    BuildLog(ref sbLog, list3, failInfo3);
+                    BuildLog(ref sbLog, fromAppPaths_LocalMachine, failInfo3);
                 }
 
 
                 string failInfo4;
-                var list4 = GetBrowserFromAppPaths(Registry.CurrentUser, ref exceptionList, out failInfo4);
-                webBrowserList.AddRange(list4);
+                var fromAppPaths_CurrentUser = GetBrowserFromAppPaths(Registry.CurrentUser, ref exceptionList, out failInfo4);
+                webBrowserList.AddRange(fromAppPaths_CurrentUser);
 
 
                 if (isFailed || !string.IsNullOrEmpty(failInfo4))
                 {
                     isFailed = true;
                     sbLog.AppendLine("4. Registry.CurrentUser, AppPaths");
-                    BuildLog(ref sbLog, list4, failInfo4);
+                    BuildLog(ref sbLog, fromAppPaths_CurrentUser, failInfo4);
                 }
                 #endregion
 
@@ -275,20 +275,20 @@ namespace UnicornWinUtil
                     if (string.IsNullOrEmpty(subKeyName))
                         continue;
 
-                    RegistryKey registryKey4 = null;
-                    RegistryKey registryKey5 = null;
-                    RegistryKey registryKey6 = null;
-                    RegistryKey registryKey7 = null;
+                    RegistryKey browserKey = null;
+                    RegistryKey shellKey = null;
+                    RegistryKey openKey = null;
+                    RegistryKey commandKey = null;
 
                     object value = null;
                     string path = null;
                     try
                     {
-                        registryKey4 = subKey.OpenSubKey(subKeyName);
-                        registryKey5 = registryKey4.OpenSubKey("shell");
-                        registryKey6 = registryKey5.OpenSubKey("open");
-                        registryKey7 = registryKey6.OpenSubKey("command");
-                        value = registryKey7.GetValue(string.Empty);
+                        browserKey = subKey.OpenSubKey(subKeyName);
+                        shellKey = browserKey.OpenSubKey("shell");
+                        openKey = shellKey.OpenSubKey("open");
+                        commandKey = openKey.OpenSubKey("command");
+                        value = commandKey.GetValue(string.Empty);
                         // Only surrounding quotes are trimmed; a command carrying arguments after
                         // the path fails File.Exists and is skipped.
                         path = value.ToString().TrimStart('"').TrimEnd('"');
@@ -325,10 +325,10 @@ namespace UnicornWinUtil
                     }
                     finally
                     {
-                        registryKey7?.Dispose();
-                        registryKey6?.Dispose();
-                        registryKey5?.Dispose();
-                        registryKey4?.Dispose();
+                        commandKey?.Dispose();
+                        openKey?.Dispose();
+                        shellKey?.Dispose();
+                        browserKey?.Dispose();
                     }
 
                 }
@@ -375,14 +375,14 @@ namespace UnicornWinUtil
                     if (exceptionList.Contains(subKeyName))
                         continue;
 
-                    RegistryKey registryKey4 = null;
+                    RegistryKey fileKey = null;
 
                     object value = null;
                     string path = null;
                     try
                     {
-                        registryKey4 = subKey.OpenSubKey(subKeyName);
-                        value = registryKey4.GetValue(string.Empty);
+                        fileKey = subKey.OpenSubKey(subKeyName);
+                        value = fileKey.GetValue(string.Empty);
                         path = value.ToString().TrimStart('"').TrimEnd('"');
 
                         if (File.Exists(path))
@@ -408,7 +408,7 @@ namespace UnicornWinUtil
                     }
                     finally
                     {
-                        registryKey4?.Dispose();
+                        fileKey?.Dispose();
                     }
 
                 }

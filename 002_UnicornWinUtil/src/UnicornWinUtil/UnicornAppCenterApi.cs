@@ -694,12 +694,12 @@ namespace UnicornWinUtil
             // An empty PATH entry, such as the one produced by a trailing separator, yields an
             // empty string here. The search skips those entries rather than combining them into a
             // bare file name.
-            var evnPaths = pathVariable.Split(new char[] { Path.PathSeparator });
+            var envPaths = pathVariable.Split(new char[] { Path.PathSeparator });
             foreach (var fileName in dependencyDllFileNames.AsEnumerable())
             {
                 // Each name is looked up independently. A name that appears twice in the list is
                 // searched, and reported if missing, twice.
-                if ( GetNativeDllDependencyLog(fileName, evnPaths) == null )
+                if ( GetNativeDllPath(fileName, envPaths) == null )
                 {
                     sb.AppendLine(fileName + " is not exists...");
                 }
@@ -714,20 +714,20 @@ namespace UnicornWinUtil
         /// Windows directory, then each PATH entry in order. The caller treats only a null result
         /// as missing, so the path itself is never logged.
         /// </summary>
-        private static string GetNativeDllDependencyLog(string dllName, string[] evnPaths)
+        private static string GetNativeDllPath(string dllName, string[] envPaths)
         {
             // 1. 현재 디렉토리에서 검색
-            string executableDirectory = dllName;
-            if (File.Exists(executableDirectory))
+            string workingDirDllPath = dllName;
+            if (File.Exists(workingDirDllPath))
             {
-                return executableDirectory;
+                return workingDirDllPath;
             }
 
             // 2. System 디렉토리에서 검색 (System32)
-            string systemDirectory = Path.Combine(Environment.SystemDirectory, dllName);
-            if (File.Exists(systemDirectory))
+            string systemDirDllPath = Path.Combine(Environment.SystemDirectory, dllName);
+            if (File.Exists(systemDirDllPath))
             {
-                return systemDirectory;
+                return systemDirDllPath;
             }
 
             // 3. Windows 디렉토리에서 검색 (Windows)
@@ -744,12 +744,12 @@ namespace UnicornWinUtil
             }
 
             // 4. PATH 환경 변수에 있는 디렉토리에서 검색
-            if (evnPaths != null)
+            if (envPaths != null)
             {
                 string pathFilePath = null;
-                foreach (var eventPath in evnPaths)
+                foreach (var envPath in envPaths)
                 {
-                    if (string.IsNullOrEmpty(eventPath))
+                    if (string.IsNullOrEmpty(envPath))
                     {
                         continue;
                     }
@@ -757,7 +757,7 @@ namespace UnicornWinUtil
                     // PATH entries may hold unexpanded variables such as %SystemRoot%, so each
                     // entry is expanded before the file name is appended. Without this step those
                     // directories would never match.
-                    var fullPath = Environment.ExpandEnvironmentVariables(eventPath);
+                    var fullPath = Environment.ExpandEnvironmentVariables(envPath);
                     if (string.IsNullOrEmpty(fullPath))
                     {
                         continue;

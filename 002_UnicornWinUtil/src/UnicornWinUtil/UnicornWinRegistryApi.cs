@@ -210,9 +210,9 @@ namespace UnicornWinUtil
                     return retList.AsEnumerable<string>();
                 }
 
-                foreach (string versionString in startMenuInternetNames)
+                foreach (string browserName in startMenuInternetNames)
                 {
-                    if (string.IsNullOrEmpty(versionString))
+                    if (string.IsNullOrEmpty(browserName))
                     {
                         continue;
                     }
@@ -220,16 +220,16 @@ namespace UnicornWinUtil
                     RegistryKey commandKey = null;
                     RegistryKey openKey = null;
                     RegistryKey shellKey = null;
-                    RegistryKey versionKey = null;
+                    RegistryKey browserKey = null;
 
                     object commandValue = null;
                     string commandValueString = null;
 
                     try
                     {
-                        // ver = Chrome, Whale, MicrosoftEgde
-                        versionKey = startMenuInternetRegistryKey.OpenSubKey(versionString);
-                        shellKey = versionKey.OpenSubKey("shell");
+                        // browserName = Chrome, Whale, MicrosoftEgde
+                        browserKey = startMenuInternetRegistryKey.OpenSubKey(browserName);
+                        shellKey = browserKey.OpenSubKey("shell");
                         openKey = shellKey.OpenSubKey("open");
                         commandKey = openKey.OpenSubKey("command");
                         commandValue = commandKey.GetValue(string.Empty);
@@ -252,7 +252,7 @@ namespace UnicornWinUtil
                     {
                         var stb = new StringBuilder();
                         stb.AppendLine("<Fail Error>");
-                        stb.AppendLine($"  ({versionString})({ex.GetType()})");
+                        stb.AppendLine($"  ({browserName})({ex.GetType()})");
                         stb.AppendLine();
                         stb.AppendLine("<Registry Info>");
                         PrintRegistryKey(startMenuInternetRegistryKey, stb, 1);
@@ -263,7 +263,7 @@ namespace UnicornWinUtil
                         commandKey?.Dispose();
                         openKey?.Dispose();
                         shellKey?.Dispose();
-                        versionKey?.Dispose();
+                        browserKey?.Dispose();
                     }
                 }
 
@@ -290,13 +290,13 @@ namespace UnicornWinUtil
                     return retList.AsEnumerable<string>();
                 }
 
-                var startMenuInternetNames = appPathsRegistryKey.GetSubKeyNames();
-                if (startMenuInternetNames == null)
+                var appPathsNames = appPathsRegistryKey.GetSubKeyNames();
+                if (appPathsNames == null)
                 {
                     return retList.AsEnumerable<string>();
                 }
 
-                foreach (string fileName in startMenuInternetNames)
+                foreach (string fileName in appPathsNames)
                 {
                     if (string.IsNullOrEmpty(fileName))
                     {

@@ -224,7 +224,7 @@ namespace UnicornWinUtil
 
         /// <summary>
         /// Checks that each named system library can be found by the search in
-        /// GetNativeDllDependencyLog. Only the missing ones are listed, so a healthy system yields
+        /// GetNativeDllPath. Only the missing ones are listed, so a healthy system yields
         /// just the header line.
         /// </summary>
         public static string GetUnicornHttpsCoreDllDepDllLog()
@@ -699,13 +699,13 @@ namespace UnicornWinUtil
 
             // PATH is split on the platform separator (';' on Windows). Empty segments from
             // doubled or trailing separators are skipped later in the search.
-            var evnPaths = Environment.GetEnvironmentVariable("PATH").Split(Path.PathSeparator);
+            var envPaths = Environment.GetEnvironmentVariable("PATH").Split(Path.PathSeparator);
 
             foreach (var dllDesc in nativeDlls)
             {
                 // Only whether a path was found matters here; the returned path itself is
                 // discarded.
-                if (GetNativeDllDependencyLog(dllDesc, evnPaths) == null)
+                if (GetNativeDllPath(dllDesc, envPaths) == null)
                 {
                     log.AppendLine(dllDesc + " is not exists...");
                 }
@@ -720,7 +720,7 @@ namespace UnicornWinUtil
         /// then each PATH entry in order. Reordering these changes which copy is reported, but not
         /// whether a library counts as missing.
         /// </summary>
-        private static string GetNativeDllDependencyLog(string dllName, string[] evnPaths)
+        private static string GetNativeDllPath(string dllName, string[] envPaths)
         {
             // Check if it exists as a full or relative path.
             string fullPath = dllName;
@@ -748,13 +748,13 @@ namespace UnicornWinUtil
             }
 
             // Check environment paths.
-            if (evnPaths != null)
+            if (envPaths != null)
             {
                 string foundPath = null;
 
-                foreach (var evnPath in evnPaths)
+                foreach (var envPath in envPaths)
                 {
-                    if (string.IsNullOrEmpty(evnPath))
+                    if (string.IsNullOrEmpty(envPath))
                     {
                         continue;
                     }
@@ -762,7 +762,7 @@ namespace UnicornWinUtil
                     // PATH entries may hold unexpanded variables such as %SystemRoot%, so they are
                     // expanded before use. A variable that is not defined is left as written and
                     // simply matches no file.
-                    var expandedPath = Environment.ExpandEnvironmentVariables(evnPath);
+                    var expandedPath = Environment.ExpandEnvironmentVariables(envPath);
                     if (string.IsNullOrEmpty(expandedPath))
                     {
                         continue;
