@@ -310,8 +310,6 @@ namespace UnicornWinUtil
                 bool ret = true;
                 try
                 {
-                    // This instance is never used or disposed. TimeoutPing creates its own.
-                    Ping ping = new Ping();
                     PingReply reply = TimeoutPing(hostAddr, timeout);
 
                     if(reply == null)
@@ -341,7 +339,7 @@ namespace UnicornWinUtil
                 PingReply result = null;
                 var cancellationSource = new CancellationTokenSource();
                 var timeoutTask = Task.Delay(timeout, cancellationSource.Token);
-                var pingRaskTask = Task.Factory.StartNew(() =>
+                var pingTask = Task.Factory.StartNew(() =>
                 {
                     try
                     {
@@ -357,7 +355,7 @@ namespace UnicornWinUtil
 
                 // Cancelling the token only stops the delay. It does not abort a Send already in
                 // progress.
-                Task.WhenAny(pingRaskTask, timeoutTask).ContinueWith(t => { cancellationSource.Cancel(); }).Wait();
+                Task.WhenAny(pingTask, timeoutTask).ContinueWith(t => { cancellationSource.Cancel(); }).Wait();
 
                 return result;
 

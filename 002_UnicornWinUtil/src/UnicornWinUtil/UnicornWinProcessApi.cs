@@ -15,8 +15,7 @@ namespace UnicornWinUtil
         /// </summary>
         public static bool CheckCurrentProcessIsRun()
         {
-            string temp = Process.GetCurrentProcess().ProcessName;
-            var processList = Process.GetProcessesByName(temp);
+            var processList = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
             return processList.Length > 1;
         }
 

@@ -32,7 +32,6 @@ namespace UnicornWinUtil
             }
             if (string.IsNullOrEmpty(ret) == true)
             {
-                string errstr = string.Empty;
                 try 
                 {
                     ret = Assembly.GetExecutingAssembly().GetName().Version.ToString();

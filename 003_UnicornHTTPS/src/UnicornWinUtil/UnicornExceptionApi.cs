@@ -92,11 +92,10 @@ namespace UnicornWinUtil
 
             try
             {
-                var _IOEx = (ex as IOException);
                 // Reads a non-public IOException field by reflection. Any failure, including the
                 // field being absent, leaves the path empty and falls back to the message text.
                 maybeFullPath = typeof(IOException).GetField("_maybeFullPath", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.IgnoreCase)
-                                                   .GetValue(_IOEx).ToString();
+                                                   .GetValue(ex as IOException).ToString();
             }
             catch (Exception)
             { 

@@ -323,7 +323,6 @@ namespace UnicornWinUtil
 
                 try
                 {
-                    System.Net.NetworkInformation.Ping p = new System.Net.NetworkInformation.Ping();
                     PingReply r = TimeoutPing(hostAddr, timeout);
 
                     // A null reply means the send failed or did not finish in time.
