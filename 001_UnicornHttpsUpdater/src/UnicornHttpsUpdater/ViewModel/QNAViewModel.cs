@@ -159,9 +159,6 @@ namespace UnicornHttpsUpdater.ViewModel
                                     {
                                         var dirName = Path.GetFileName(logDirectoryPath);
 
-                                        // Despite its name this is the source folder; the copies
-                                        // go to destDiagDirPath.
-                                        var destDirPath = logDirectoryPath;
                                         var destDiagDirPath = Path.Combine(UnicornWinLogApi.FilePath.DIAGNOSTIC_REPORT_DIRECTORY_PATH, dirName);
                                         if (!Directory.Exists(destDiagDirPath))
                                         {
@@ -169,9 +166,9 @@ namespace UnicornHttpsUpdater.ViewModel
                                         }
 
                                         //대상 폴더에 존재하는 로그 파일들을 진단 정보 폴더에 복사함
-                                        string sourceAppLogFilePath     = Path.Combine(destDirPath, UnicornWinLogApi.FilePath.APP_LOG_FILE_NAME);
-                                        string sourceSvcLogFilePath     = Path.Combine(destDirPath, UnicornWinLogApi.FilePath.SERVICE_LOG_FILE_NAME);
-                                        string sourceUpLogFilePath      = Path.Combine(destDirPath, UnicornWinLogApi.FilePath.UPDATER_LOG_FILE_NAME);
+                                        string sourceAppLogFilePath     = Path.Combine(logDirectoryPath, UnicornWinLogApi.FilePath.APP_LOG_FILE_NAME);
+                                        string sourceSvcLogFilePath     = Path.Combine(logDirectoryPath, UnicornWinLogApi.FilePath.SERVICE_LOG_FILE_NAME);
+                                        string sourceUpLogFilePath      = Path.Combine(logDirectoryPath, UnicornWinLogApi.FilePath.UPDATER_LOG_FILE_NAME);
 
                                         string destAppLogFilePath       = Path.Combine(destDiagDirPath, UnicornWinLogApi.FilePath.APP_LOG_FILE_NAME);
                                         string destSvcLogFilePath       = Path.Combine(destDiagDirPath, UnicornWinLogApi.FilePath.SERVICE_LOG_FILE_NAME);
@@ -246,11 +243,11 @@ namespace UnicornHttpsUpdater.ViewModel
                             smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
                             smtpClient.UseDefaultCredentials = false;
                             smtpClient.EnableSsl = true;
-                            smtpClient.Credentials = new NetworkCredential(GetMailData1(), GetMailData2());
+                            smtpClient.Credentials = new NetworkCredential(GetMailUserName(), GetMailPassword());
 
                             try
                             {
-                                using (var progress = new ProgressPopUp("메일 보내는중...", null))
+                                using (new ProgressPopUp("메일 보내는중...", null))
                                 {
                                     smtpClient.Send(mailMsg);
                                     // Disposal must come before the deletes, since the attachment
@@ -379,18 +376,15 @@ namespace UnicornHttpsUpdater.ViewModel
             return sb.ToString();
         }
 
-        private string GetMailData1()
+        private string GetMailUserName()
         {
-            StringBuilder sb = new StringBuilder();
-            sb.Append("SMTP_USER_PLACEHOLDER");
-
-            return sb.ToString();
+            return "SMTP_USER_PLACEHOLDER";
         }
 
         /// <summary>
         /// Built one character at a time because SecureString takes input only through AppendChar.
         /// </summary>
-        private SecureString GetMailData2()
+        private SecureString GetMailPassword()
         {
             SecureString secureString = new SecureString();
             foreach (char c in "SMTP_PASSWORD_PLACEHOLDER")
