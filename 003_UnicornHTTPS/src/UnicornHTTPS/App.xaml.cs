@@ -46,8 +46,8 @@ namespace UnicornHTTPS
             base.OnStartup(e);
 
             //런쳐 실행 중 업데이트 버튼 눌러 설치파일 여러개 실행되는 것 방지
-            var gerProcForDuplicate = Process.GetProcessesByName("UnicornHttpsSetup");
-            if (gerProcForDuplicate.FirstOrDefault() != null)
+            var setupProcesses = Process.GetProcessesByName("UnicornHttpsSetup");
+            if (setupProcesses.FirstOrDefault() != null)
             {
                 Current.Shutdown();
                 return;
@@ -64,8 +64,8 @@ namespace UnicornHTTPS
             // Settings are opened before logging exists, so open and delete failures and the raw
             // file content are kept in fields and reported later in App_Start.
             ParamAccessor.PROP_FILE_PATH = UnicornSettingsApi.OpenPropertiesFile(out _OpenPropertiesFileEx, out _DeletePropertiesFileEx, out _PropertiesFileContent);
-            ParamAccessor.PROC_LIST_FILE_PATH = Path.Combine(@"C:\ProgramData", @"BraneLix\Unicorn HTTPS\Log\procListContent.txt");
-            ParamAccessor.PROP_FILE_FOR_REPORT_PATH = Path.Combine(@"C:\ProgramData", @"BraneLix\Unicorn HTTPS\Log\propFileForReport.txt");
+            ParamAccessor.PROC_LIST_FILE_PATH = Path.Combine(UnicornWinLogApi.ProgramDataPath, @"BraneLix\Unicorn HTTPS\Log\procListContent.txt");
+            ParamAccessor.PROP_FILE_FOR_REPORT_PATH = Path.Combine(UnicornWinLogApi.ProgramDataPath, @"BraneLix\Unicorn HTTPS\Log\propFileForReport.txt");
 
             // Both DNS lists are made non-null here so later code can add to them without a null
             // check.
@@ -169,7 +169,6 @@ namespace UnicornHTTPS
 
             if (_AppCenterEx != null)
             {
-                var keyValueDic = new Dictionary<string, string>(UnicornAppCenterApi.AppCenterProperty);
                 UnicornWinLogApi.LogWriter.Write(_AppCenterEx, "App Center Start");
             }
 

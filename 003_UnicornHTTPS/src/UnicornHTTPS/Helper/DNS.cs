@@ -237,8 +237,8 @@ namespace UnicornHTTPS.Helper
                     break;
 
                 case DNS.USER:
-                    // User strings are converted through the library. The shown code does not
-                    // check for empty lists before they are sent.
+                    // User strings are converted through the library. Empty lists are sent as they
+                    // are.
                     var userIPv4List = UnicornWinNetworkApi.GetIPAddresses(ParamAccessor.UserDnsIPv4List);
                     var userIPv6List = UnicornWinNetworkApi.GetIPAddresses(ParamAccessor.UserDnsIPv6List);
                     isSet = UnicornHttpsServiceClient.SetBypassDNSAddr(userIPv4List, userIPv6List);

@@ -92,7 +92,7 @@ namespace UnicornHTTPS.Helper
                 return procFilterPairList;
             }
 
-            var setDic = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+            var fileNameSet = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
 
             foreach (var item in ParamAccessor.FilteringList)
             {
@@ -105,9 +105,9 @@ namespace UnicornHTTPS.Helper
 
                     // If saved lines repeat a file name, the first one wins and later ones are
                     // ignored.
-                    if (!setDic.Contains(procFilterPair.FileName))
+                    if (!fileNameSet.Contains(procFilterPair.FileName))
                     {
-                        setDic.Add(procFilterPair.FileName);
+                        fileNameSet.Add(procFilterPair.FileName);
                         procFilterPairList.Add(procFilterPair);
                     }
                 }
@@ -173,7 +173,7 @@ namespace UnicornHTTPS.Helper
 
             filePath = values[0];
             // The match is exact and case-sensitive. "true" or any other text is read as false.
-            httpsBypassEnable = (values[1] == bool.TrueString) ? true : false;
+            httpsBypassEnable = values[1] == bool.TrueString;
 
             return true;
         }

@@ -320,9 +320,9 @@ namespace UnicornHTTPS.ViewModels
             // The set is rebuilt on each call, so browsers that are no longer installed stop being
             // protected from selection.
             _BrowserFileNameSet = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            foreach (var browserVm in browserFilePathList)
+            foreach (var browserFilePath in browserFilePathList)
             {
-                string browserFileName = Path.GetFileName(browserVm);
+                string browserFileName = Path.GetFileName(browserFilePath);
                 // An Opera install reports launcher.exe, so it is stored under opera.exe to match
                 // the name used for that browser.
                 if (browserFileName.ToLower() == "launcher.exe")
@@ -332,8 +332,8 @@ namespace UnicornHTTPS.ViewModels
 
                 _BrowserFileNameSet.Add(browserFileName);
 
-                var newAppVmMembers = new VmAppFilteringInfo(() => { UpdateAndWriteFilteringList(); }, browserVm);
-                newAppVmMembers.FileName = browserFileName;
+                var newAppVmMember = new VmAppFilteringInfo(() => { UpdateAndWriteFilteringList(); }, browserFilePath);
+                newAppVmMember.FileName = browserFileName;
                 VmAppFilteringInfo oldAppVmMember = GetAppMemberData(browserFileName);
                 if (oldAppVmMember != null)
                 {
@@ -341,13 +341,13 @@ namespace UnicornHTTPS.ViewModels
                     // its bypass flag, so a browser that moved keeps the user's choice.
                     int idx = _AppVmMemebersData.IndexOf(oldAppVmMember);
                     bool bypassEnable = _AppVmMemebersData[idx].HttpsBypassEnable;
-                    _AppVmMemebersData[idx] = newAppVmMembers;
+                    _AppVmMemebersData[idx] = newAppVmMember;
                     _AppVmMemebersData[idx].SetHttpsBypassEnable(bypassEnable);
                     _AppVmMemebersData[idx].UpdateIconImage();
                 }
                 else
                 {
-                    _AppVmMemebersData.Add(newAppVmMembers);
+                    _AppVmMemebersData.Add(newAppVmMember);
                 }
             }
         }
@@ -405,12 +405,12 @@ namespace UnicornHTTPS.ViewModels
 
         private bool CheckAppMemberDataIsExists(List<VmAppFilteringInfo> appMembers, string fileName)
         {
-            return GetAppMemberData(appMembers, fileName) != null ? true : false;
+            return GetAppMemberData(appMembers, fileName) != null;
         }
 
         private VmAppFilteringInfo GetAppMemberData(string fileName)
         {
-            return GetAppMemberData((_AppVmMemebersData), fileName);
+            return GetAppMemberData(_AppVmMemebersData, fileName);
         }
 
         private VmAppFilteringInfo GetAppMemberData(List<VmAppFilteringInfo> appMembers, string fileName)

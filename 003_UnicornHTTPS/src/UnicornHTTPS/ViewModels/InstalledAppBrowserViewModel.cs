@@ -217,13 +217,12 @@ namespace UnicornHTTPS.ViewModels
                         
                         object lockObj = new object();
                         
-                        Action<int, int> initSortedInstalledAppInfo = new Action<int, int>(
+                        Action<int, int> initInstalledAppInfo = new Action<int, int>(
                             (startIdx, endIdx) =>
                             {
                                 for (int idx = startIdx; idx < endIdx+1; idx++)
                                 {
                                     var filePath = installedAppPath.ElementAt(idx);
-                                    string fileName = Path.GetFileName(filePath);
                                     VmInstalledAppInfo info = new VmInstalledAppInfo(this, filePath);
                                     // The workers share a single list, so additions are locked;
                                     // the resulting order is arbitrary until the sort below.
@@ -246,29 +245,29 @@ namespace UnicornHTTPS.ViewModels
                             var part2 = new Tuple<int, int>(part, (part * 2) - 1);
                             var part3 = new Tuple<int, int>((part * 2), (part * 3) - 1);
                             var part4 = new Tuple<int, int>((part * 3), (part * 4) + rest-1);
-                            List<Tuple<int, int>> initSequntialInstalledAppInfoList = new List<Tuple<int, int>>(){part1, part2, part3, part4};
-                            ParallelLoopResult parallelResult = Parallel.ForEach(initSequntialInstalledAppInfoList, 
+                            List<Tuple<int, int>> indexRangeList = new List<Tuple<int, int>>(){part1, part2, part3, part4};
+                            Parallel.ForEach(indexRangeList, 
                                 (range) =>
                                 {
-                                    initSortedInstalledAppInfo(range.Item1, range.Item2);
+                                    initInstalledAppInfo(range.Item1, range.Item2);
                                 });
                         }
                         else
                         {
                             // With three paths or fewer, one call covers everything; zero paths
                             // gives range 0 to -1, so the loop does not run.
-                            initSortedInstalledAppInfo(0,installedAppPath.Count()-1);
+                            initInstalledAppInfo(0,installedAppPath.Count()-1);
                         }
 
                         List<VmInstalledAppInfo> exceptDupilcation = new List<VmInstalledAppInfo>();
-                        HashSet<string> fileNameSet = new HashSet<string>();
+                        HashSet<string> filePathSet = new HashSet<string>();
                         foreach(var app in installedAppInfo)
                         {
                             // Duplicates are removed by full path, unlike AddAppCommand, which
                             // removes them by file name.
-                            if (fileNameSet.Contains(app.FilePath)==false)
+                            if (filePathSet.Contains(app.FilePath)==false)
                             {
-                                fileNameSet.Add(app.FilePath);
+                                filePathSet.Add(app.FilePath);
                                 exceptDupilcation.Add(app);
                             }
                         }

@@ -62,7 +62,7 @@ namespace UnicornHTTPS.ViewModels
                 {
                     // Constructed only for its validation: MailAddress throws FormatException on a
                     // malformed address, which the catch turns into a message.
-                    MailAddress Address = new MailAddress(EmailAddress);
+                    new MailAddress(EmailAddress);
                 }
                 catch (Exception)
                 {

@@ -27,12 +27,12 @@ namespace UnicornHTTPS.Views
 
             if (ipTextBox != null)
             {
-                var stringArray = e.NewValue as string;
+                var inputValue = e.NewValue as string;
                 // Null leaves the box unchanged. Setting Text raises TextChanged, which writes the
                 // same string back to InputValue.
-                if (stringArray != null)
+                if (inputValue != null)
                 {
-                    ipTextBox.ipv6InputBox.Text = stringArray;
+                    ipTextBox.ipv6InputBox.Text = inputValue;
                 }
             }
         }

@@ -111,7 +111,7 @@ namespace UnicornHTTPS.Views
                 CloseMainWindow();
             });
             // NotifyChange finds this item as MenuItems[1], so it must stay second in the menu.
-            var actMenu = new MenuItem("시작", Activate)
+            var actMenu = new MenuItem("시작", ToggleVpnEventHandle)
             {
                 Checked = _VM.VpnToggleButtonChecked
             };
@@ -171,7 +171,7 @@ namespace UnicornHTTPS.Views
             }
         }
 
-        private void Activate(object sender, EventArgs e)
+        private void ToggleVpnEventHandle(object sender, EventArgs e)
         {
             // Toggles only when raised by a menu item.
             var menu = sender as MenuItem;
