@@ -12,11 +12,11 @@ namespace UnicornWinUtil
         /// the broken file's text, then deletes that file. Returns null when the path taken from
         /// the error is not an existing file.
         /// </summary>
-        public static string OpenPropertiesFile(out ConfigurationErrorsException _OpenPropertiesFileEx, out Exception _DeletePropertiesFileEx, out string _PropertiesFileContent)
+        public static string OpenPropertiesFile(out ConfigurationErrorsException openPropertiesFileEx, out Exception deletePropertiesFileEx, out string propertiesFileContent)
         {
-            _OpenPropertiesFileEx = null;
-            _DeletePropertiesFileEx = null;
-            _PropertiesFileContent = null;
+            openPropertiesFileEx = null;
+            deletePropertiesFileEx = null;
+            propertiesFileContent = null;
 
             string userConfigPath = null; //프로퍼티 파일 경로(full path)..
 
@@ -27,10 +27,9 @@ namespace UnicornWinUtil
             }
             catch(ConfigurationErrorsException openEx)
             {
-                _OpenPropertiesFileEx = openEx;
+                openPropertiesFileEx = openEx;
                 userConfigPath = UnicornExceptionApi.GetFileNameByCfgErrorEx(openEx);
-                string propFileCnt = UnicornExceptionApi.GetPropertyFileContent(userConfigPath);
-                _PropertiesFileContent = propFileCnt;
+                propertiesFileContent = UnicornExceptionApi.GetPropertyFileContent(userConfigPath);
 
                 try
                 {
@@ -49,16 +48,16 @@ namespace UnicornWinUtil
                         // file went away before the wait began.
                         if (File.Exists(userConfigPath))
                         {
-                             var p = watcher.WaitForChanged(WatcherChangeTypes.Deleted, 5 * 1000); // TimeOut : 5 sec...
+                             var waitResult = watcher.WaitForChanged(WatcherChangeTypes.Deleted, 5 * 1000); // TimeOut : 5 sec...
 
-                            if (p.TimedOut && File.Exists(userConfigPath)) // Timeout ????
-                                _DeletePropertiesFileEx = new Exception("Timeout Delete Property File"); //삭제 체크에 실패했네...
+                            if (waitResult.TimedOut && File.Exists(userConfigPath)) // Timeout ????
+                                deletePropertiesFileEx = new Exception("Timeout Delete Property File"); //삭제 체크에 실패했네...
                         }
                     }
                 }
                 catch(Exception ex)
                 {
-                    _DeletePropertiesFileEx = ex; // IO 에러..
+                    deletePropertiesFileEx = ex; // IO 에러..
                 }                
             }
 
